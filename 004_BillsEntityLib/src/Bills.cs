@@ -77,7 +77,7 @@ namespace BillsEntityLib
         /// <returns></returns>
         public List<Bill> ToList()
         {
-            return this.itemsField.ToList();
+            return (this.itemsField ?? new Bill[0]).ToList();
         }
 
         /// <summary>
@@ -87,7 +87,7 @@ namespace BillsEntityLib
         {
             var li = new List<Guid>();
 
-            foreach (var bill in this.itemsField)
+            foreach (var bill in this.itemsField ?? new Bill[0])
             {
                 li.Add(new Guid(bill.ID));
             }

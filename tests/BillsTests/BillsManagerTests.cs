@@ -241,6 +241,8 @@ namespace BillsTests
 
             var other = NewBill("Other", Day);
             Assert.Equal(new[] { new Guid(bill.ID), new Guid(other.ID) }, new Bills(bill, other).GetGuid());
+            Assert.Empty(new Bills().ToList());
+            Assert.Empty(new Bills().GetGuid());
         }
 
         [Fact]
