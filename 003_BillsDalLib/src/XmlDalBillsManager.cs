@@ -206,42 +206,47 @@ namespace BillsDalLib
             }
             
             var bills = new List<Bill>();
-            // Both bounds are strict: a bill added exactly at fromDate or toDate is left out.
-            // ADDEDON is parsed with the invariant culture, so the file must hold invariant date
-            // text.
-            IEnumerable<XElement> result =
-                from el in doc.Elements(BILLS).Elements(BILL)
-                where Convert.ToDateTime(el.Element(ADDEDON).Value, CultureInfo.InvariantCulture).CompareTo(fromDate) > 0
-                && Convert.ToDateTime(el.Element(ADDEDON).Value, CultureInfo.InvariantCulture).CompareTo(toDate) < 0
-                select el;
-
-            foreach (var bill in result.ToList())
+            try
             {
-                if (bill != null)
+                // Both bounds are strict: a bill added exactly at fromDate or toDate is left out.
+                // ADDEDON is parsed with the invariant culture, so the file must hold invariant date
+                // text.
+                IEnumerable<XElement> result =
+                    from el in doc.Elements(BILLS).Elements(BILL)
+                    where Convert.ToDateTime(el.Element(ADDEDON).Value, CultureInfo.InvariantCulture).CompareTo(fromDate) > 0
+                    && Convert.ToDateTime(el.Element(ADDEDON).Value, CultureInfo.InvariantCulture).CompareTo(toDate) < 0
+                    select el;
+
+                foreach (var bill in result.ToList())
                 {
-                    bills.Add(new Bill(
-                        name: bill.Element(NAME).Value,
-                        dueDate: Convert.ToDateTime(bill.Element(DUEDATE).Value, CultureInfo.InvariantCulture),
-                        amount: Convert.ToDecimal(bill.Element(AMOUNT).Value, CultureInfo.InvariantCulture),
-                        addedOn: Convert.ToDateTime(bill.Element(ADDEDON).Value, CultureInfo.InvariantCulture),
-                        status: BillHelper.Convert(bill.Element(STATUS).Value),
-                        id: new Guid(bill.Attribute(ID).Value)));
+                    if (bill != null)
+                    {
+                        bills.Add(new Bill(
+                            name: bill.Element(NAME).Value,
+                            dueDate: Convert.ToDateTime(bill.Element(DUEDATE).Value, CultureInfo.InvariantCulture),
+                            amount: Convert.ToDecimal(bill.Element(AMOUNT).Value, CultureInfo.InvariantCulture),
+                            addedOn: Convert.ToDateTime(bill.Element(ADDEDON).Value, CultureInfo.InvariantCulture),
+                            status: BillHelper.Convert(bill.Element(STATUS).Value),
+                            id: new Guid(bill.Attribute(ID).Value)));
+                    }
                 }
             }
-
-            #region ReaderThreads critical section 2
-            // This must run after the query has been copied into the list, so that no writer
-            // changes the file while it is being read.
-            lock (ReadersLock)
+            finally
             {
-                _totalreaders--;
-                if (_totalreaders == 0)
+                #region ReaderThreads critical section 2
+                // This must run after the query has been copied into the list, so that no writer
+                // changes the file while it is being read. It runs in finally, so a record that cannot
+                // be parsed still gives back the reader slot.
+                lock (ReadersLock)
                 {
-                    RoomEmpty.Release();
-                } 
+                    _totalreaders--;
+                    if (_totalreaders == 0)
+                    {
+                        RoomEmpty.Release();
+                    }
+                }
+                #endregion
             }
-            
-            #endregion
 
             // An empty range still returns a Bills object, never null.
             return new Bills(bills);
@@ -327,27 +332,32 @@ namespace BillsDalLib
 
             if (element != null)
             {
-                string name = element.Element(NAME).Value;
-                DateTime dueDate = Convert.ToDateTime(element.Element(DUEDATE).Value, CultureInfo.InvariantCulture);
-                decimal amount = Convert.ToDecimal(element.Element(AMOUNT).Value, CultureInfo.InvariantCulture);
-                DateTime addedOn = Convert.ToDateTime(element.Element(ADDEDON).Value, CultureInfo.InvariantCulture);
-                BillStatus status = BillHelper.Convert(element.Element(STATUS).Value);
-                // this.ID is the XName field, because the local variable ID hides it inside this
-                // block.
-                Guid ID = new Guid(element.Attribute(this.ID).Value);
-
-                #region ReaderThreads critical section 2
-                lock (ReadersLock)
+                try
                 {
-                    _totalreaders--;
-                    if (_totalreaders == 0)
-                    {
-                        RoomEmpty.Release();
-                    }
+                    string name = element.Element(NAME).Value;
+                    DateTime dueDate = Convert.ToDateTime(element.Element(DUEDATE).Value, CultureInfo.InvariantCulture);
+                    decimal amount = Convert.ToDecimal(element.Element(AMOUNT).Value, CultureInfo.InvariantCulture);
+                    DateTime addedOn = Convert.ToDateTime(element.Element(ADDEDON).Value, CultureInfo.InvariantCulture);
+                    BillStatus status = BillHelper.Convert(element.Element(STATUS).Value);
+                    // this.ID is the XName field, because the local variable ID hides it inside this
+                    // block.
+                    Guid ID = new Guid(element.Attribute(this.ID).Value);
+                    return new Bill(name, dueDate, amount, addedOn, status, ID);
                 }
-                #endregion
-
-                return new Bill(name, dueDate, amount, addedOn, status, ID);
+                finally
+                {
+                    #region ReaderThreads critical section 2
+                    // In finally, so a record that cannot be parsed still gives back the reader slot.
+                    lock (ReadersLock)
+                    {
+                        _totalreaders--;
+                        if (_totalreaders == 0)
+                        {
+                            RoomEmpty.Release();
+                        }
+                    }
+                    #endregion
+                }
             }
 
             return null;

@@ -167,6 +167,16 @@ namespace BillsTests
             var e = Assert.Throws<BillManagerException>(() => manager.Read(Day, Day.AddDays(1)));
             Assert.IsType<DalBillManagerException>(e.InnerException);
 
+            var id = Guid.NewGuid();
+            File.WriteAllText(archive, new XDocument(new XElement(XName.Get("Bills", Schema),
+                new XElement(XName.Get("Bill", Schema), new XAttribute("ID", id),
+                    new XElement(XName.Get("Name", Schema), "Bad"),
+                    new XElement(XName.Get("DueDate", Schema), Day),
+                    new XElement(XName.Get("AddedOn", Schema), Day.AddHours(1)),
+                    new XElement(XName.Get("Amount", Schema), "twelve")))).ToString());
+            Assert.Throws<FormatException>(() => manager.Read(Day, Day.AddDays(1)));
+            Assert.Throws<FormatException>(() => manager.ReadById(id));
+
             Open();
             var insert = Task.Run(() => Insert("After", Day));
             Assert.Same(insert, await Task.WhenAny(insert, Task.Delay(TimeSpan.FromSeconds(10))));
