@@ -3,6 +3,7 @@ using System.CodeDom.Compiler;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
+using System.Runtime.Serialization;
 using System.Xml.Serialization;
 
 namespace BillsEntityLib
@@ -125,6 +126,7 @@ namespace BillsEntityLib
                 this.statusField = value.ToString();
                 this.billStatusField = value;
                 OnPropertyChanged(new BillPropertyChangeEventArgs(idField, "Status"));
+                OnPropertyChanged(new BillPropertyChangeEventArgs(idField, "BillStatus"));
             }
         }
 
@@ -140,6 +142,13 @@ namespace BillsEntityLib
                 this.idField = value;
                     OnPropertyChanged(new BillPropertyChangeEventArgs(idField, "ID"));
             }
+        }
+
+        [OnDeserialized]
+        private void OnDeserialized(StreamingContext context)
+        {
+            // billStatusField is not serialized, so it is rebuilt from the restored Status text.
+            this.billStatusField = BillHelper.Convert(this.statusField);
         }
 
         public override string ToString()

@@ -242,7 +242,7 @@ namespace BillsTests
             bill.Status = "paid";
             Assert.Equal(BillStatus.Empty, bill.BillStatus);
 
-            Assert.Equal(new[] { "Amount", "Status", "Status", "Status" }, seen.Select(a => a.PropertyName));
+            Assert.Equal(new[] { "Amount", "Status", "Status", "BillStatus", "Status" }, seen.Select(a => a.PropertyName));
             Assert.All(seen, a => Assert.Equal(bill.ID, a.ChangedId));
 
             Assert.Equal(BillStatus.Empty, BillHelper.Convert("Empty"));
