@@ -339,10 +339,8 @@ namespace BillsDalLib
                     decimal amount = Convert.ToDecimal(element.Element(AMOUNT).Value, CultureInfo.InvariantCulture);
                     DateTime addedOn = Convert.ToDateTime(element.Element(ADDEDON).Value, CultureInfo.InvariantCulture);
                     BillStatus status = BillHelper.Convert(element.Element(STATUS).Value);
-                    // this.ID is the XName field, because the local variable ID hides it inside this
-                    // block.
-                    Guid ID = new Guid(element.Attribute(this.ID).Value);
-                    return new Bill(name, dueDate, amount, addedOn, status, ID);
+                    Guid id = new Guid(element.Attribute(ID).Value);
+                    return new Bill(name, dueDate, amount, addedOn, status, id);
                 }
                 finally
                 {
@@ -622,8 +620,7 @@ namespace BillsDalLib
             {
                 // The getter returns [archive path, trace enabled], the same shape the setter
                 // expects.
-                object[] obj = { _archive, _bSwitch.Enabled };
-                return obj;
+                return new object[] { _archive, _bSwitch.Enabled };
             }
             set
             {
@@ -680,7 +677,7 @@ namespace BillsDalLib
         private readonly XName AMOUNT = SCHEMA + "Amount";
         private readonly XName ADDEDON = SCHEMA + "AddedOn";
         private readonly XName STATUS = SCHEMA + "Status";
-        private readonly XName ID = (XName)"ID";
+        private readonly XName ID = "ID";
 
         /// <summary>
         /// Constant namesspaces
