@@ -153,13 +153,12 @@ namespace BillsEntityLib
 
         public override string ToString()
         {
-            var s = "Name=" + nameField + "\n"
+            return "Name=" + nameField + "\n"
                     + "DueDate=" + dueDateField + "\n"
                     + "Amount=" + amountField + "\n"
                     + "AddedOn=" + addedOnField + "\n"
                     + "Status=" + statusField + "\n"
                     + "ID=" + idField + "\n";
-            return s;
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
